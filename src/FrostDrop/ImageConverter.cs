@@ -24,8 +24,8 @@ namespace FrostDrop {
             string key = Math.Abs((fi.FullName + fi.Length + fi.LastWriteTimeUtc.Ticks).GetHashCode()).ToString() + ".png";
             string png = Path.Combine(cacheDir, key);
             if (File.Exists(png)) return png;
-            // Any WPF failure goes to the catch, where System.Drawing tries; an exception there is
-            // not caught and reaches the caller.
+            // Any WPF failure goes to the catch, where System.Drawing tries; an exception there
+            // removes the PNG either of them may have left half-written and reaches the caller.
             try {
                 // first frame of whatever the host can decode - enough for a
                 // viewer preview
@@ -37,8 +37,10 @@ namespace FrostDrop {
                 return png;
             } catch {
                 // last resort: let System.Drawing try
-                using (System.Drawing.Image img = System.Drawing.Image.FromFile(path))
-                    img.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                try {
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(path))
+                        img.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                } catch { File.Delete(png); throw; }
                 return png;
             }
         }

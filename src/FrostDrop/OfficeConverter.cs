@@ -62,12 +62,13 @@ namespace FrostDrop {
         // LibreOffice from either Program Files folder - looked up once
         static string Soffice() {
             if (sofficeChecked) return soffice;
-            sofficeChecked = true;
             foreach (string p in new string[] {
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"LibreOffice\program\soffice.exe"),
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"LibreOffice\program\soffice.exe") }) {
                 if (File.Exists(p)) { soffice = p; break; }
             }
+            // Set only once soffice holds its answer, so a parallel caller never sees the flag early.
+            sofficeChecked = true;
             return soffice;
         }
         static bool HasWord() { if (!hasWord.HasValue) hasWord = ComServerExists("Word.Application"); return hasWord.Value; }
@@ -126,8 +127,9 @@ namespace FrostDrop {
                 try {
                     ProcessStartInfo ps = new ProcessStartInfo(Soffice(), "--headless --norestore --nolockcheck --convert-to pdf --outdir \"" + dir + "\" \"" + path + "\"");
                     ps.CreateNoWindow = true; ps.UseShellExecute = false;
-                    // Waits at most 180000 ms, three minutes, then looks for output regardless.
-                    using (Process pr = Process.Start(ps)) pr.WaitForExit(180000);
+                    // Waits at most 180000 ms, three minutes, then kills a run still going, waits for it
+                    // to let go of its files and looks for output regardless.
+                    using (Process pr = Process.Start(ps)) if (!pr.WaitForExit(180000)) { pr.Kill(); pr.WaitForExit(); }
                     string[] made = Directory.GetFiles(dir, "*.pdf");
                     // Only the first PDF found is copied, replacing any existing cache file; the
                     // finally removes the temp folder whether or not this succeeded.
