@@ -220,9 +220,8 @@ namespace FrostDropIntegration
                 return false;
             // Each extension needs its SupportedTypes entry, capability mapping, typed command and
             // icon, and a typed-only OpenWithProgids entry; the first failure returns false.
-            foreach (string raw in extensions)
+            foreach (string extension in extensions)
             {
-                string extension = raw;
                 string progId = TypeProgId(extension);
                 if (Get(userRoot, @"Software\Classes\Applications\FrostDrop.exe\SupportedTypes", "." + extension) == null
                     || !string.Equals(Get(userRoot, @"Software\FrostDrop\Capabilities\FileAssociations", "." + extension) as string, progId, StringComparison.Ordinal)
@@ -245,9 +244,8 @@ namespace FrostDropIntegration
             bool genericCanDelete = CommandTargets(Get(userRoot, @"Software\Classes\FrostDrop.File\shell\open\command", "") as string, expectedExecutable);
             bool appCanDelete = CommandTargets(Get(userRoot, @"Software\Classes\Applications\FrostDrop.exe\shell\open\command", "") as string, expectedExecutable);
             bool typeDeleted = false;
-            foreach (string raw in ValidateExtensions(extensions))
+            foreach (string extension in ValidateExtensions(extensions))
             {
-                string extension = raw;
                 string progId = TypeProgId(extension);
                 // A type whose command names another executable is left untouched, including its
                 // OpenWithProgids entry.
@@ -261,9 +259,8 @@ namespace FrostDropIntegration
             {
                 // When the generic class is owned, its ProgId is removed from OpenWithProgids for
                 // every listed extension, whether or not that type was owned.
-                foreach (string raw in ValidateExtensions(extensions))
+                foreach (string extension in ValidateExtensions(extensions))
                 {
-                    string extension = raw;
                     using (RegistryKey open = userRoot.OpenSubKey(@"Software\Classes\." + extension + @"\OpenWithProgids", true))
                         if (open != null) open.DeleteValue(ProgId, false);
                 }
@@ -310,9 +307,8 @@ namespace FrostDropIntegration
                     foreach (string cachedExtension in cached.GetSubKeyNames())
                         if (cachedExtension.StartsWith(".", StringComparison.Ordinal) && cachedExtension.Length > 1)
                             normalized.Add(cachedExtension.Substring(1));
-            foreach (string raw in normalized)
+            foreach (string extension in normalized)
             {
-                string extension = raw;
                 string root = @"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\." + extension;
                 using (RegistryKey explorer = userRoot.OpenSubKey(root + @"\OpenWithList", true))
                 {
